@@ -2,8 +2,6 @@ using Ishtar.Modals.Abstractions.Interfaces;
 using Hag.Modals.Extents;
 using Humbaba.Authorization.Services;
 using Kelpie.Abstractions.Attributes;
-using Kelpie.Abstractions.Exceptions;
-using Kelpie.Abstractions.Extents;
 using Kelpie.Abstractions.Interfaces;
 using Kelpie.Abstractions.Models;
 using Kelpie.Blazor.Extents;
@@ -476,9 +474,17 @@ namespace Kelpie.Blazor
         /// </summary>
         private async Task Update(string id)
         {
-            // This read is outside the try block, so an ErrorDataException raised here is not
-            // shown in the error dialog.
-            T element = await KelpieService.Read<T>(id);
+            T element;
+
+            try
+            {
+                element = await KelpieService.Read<T>(id);
+            }
+            catch (ErrorDataException ex)
+            {
+                await ModalService.ShowError(ex.CustomErrorData, "Une erreur est survenue");
+                return;
+            }
 
             if (ValidateForms)
             {
