@@ -252,8 +252,8 @@ namespace Kelpie.Blazor
             }
             catch (ErrorHandler.Abstractions.ErrorDataException e)
             {
-                // On a read error the method returns before clearing _loading, so the grid keeps
-                // showing its loading content and the old page stays in place.
+                // On a read error _loading is cleared and the old page stays in place.
+                _loading = false;
                 await ModalService.ShowError(e.CustomErrorData, "Une erreur est survenue");
                 return;
             }
@@ -314,7 +314,16 @@ namespace Kelpie.Blazor
         {
             // The record is fetched again by Id before editing so the form starts from the stored
             // values rather than the grid row.
-            var item = await KelpieService.Read<T>(id);
+            T item;
+            try
+            {
+                item = await KelpieService.Read<T>(id);
+            }
+            catch (ErrorHandler.Abstractions.ErrorDataException e)
+            {
+                await ModalService.ShowError(e.CustomErrorData, "Une erreur est survenue");
+                return;
+            }
 
             item = await ModalService.ShowHagFormSmallModal("Edition", item);
 

@@ -286,7 +286,7 @@ namespace Kelpie.Blazor
             // The default row class marks selected rows by comparing Id, not by reference, so an
             // item still counts as selected after a reload returns new instances. A RowClass
             // passed as a parameter replaces this highlight.
-            RowClass = item => SelectedItems.Any(i => i.Id == item.Id) ? "kelpie-table-row-select" : "";
+            RowClass = item => BoundSelectedItems.Any(i => i.Id == item.Id) ? "kelpie-table-row-select" : "";
         }
 
         #endregion

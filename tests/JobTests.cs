@@ -17,7 +17,7 @@ public class JobTests : TableTest
         var table = Table();
 
         Assert.Equal(["Age", "Nom"], table.FindAll("th .col-title-text").Select(t => t.TextContent));
-        Assert.Equal("Nom complet", table.Find("th .col-sort-button").GetAttribute("title"));
+        Assert.Equal("Nom complet", table.FindAll("th .col-sort-button")[1].GetAttribute("title"));
         Assert.Equal("010", table.Find("tbody tr td").TextContent);
         Assert.Equal(["P0", "P1", "P2", "P3", "P4"], Names(table));
         Assert.Contains("5 lignes", table.Find(".summary").TextContent);
@@ -64,12 +64,16 @@ public class JobTests : TableTest
     public void Sorting_a_sortable_column_sends_its_json_name_then_descending()
     {
         var table = Table();
-        Assert.Single(table.FindAll("th .col-sort-button"));
+        Assert.Equal(2, table.FindAll("th .col-sort-button").Count);
 
-        table.Find("th .col-sort-button").Click();
+        // Age names its JSON name as the attribute's constructor argument, Name as a named one.
+        table.FindAll("th .col-sort-button")[0].Click();
+        table.WaitForAssertion(() => Assert.Equal("age", Service.Filter!.OrderedBy));
+
+        table.FindAll("th .col-sort-button")[1].Click();
         table.WaitForAssertion(() => Assert.Equal(("name", false), (Service.Filter!.OrderedBy, Service.Filter.IsOrderByDescending)));
 
-        table.Find("th .col-sort-button").Click();
+        table.FindAll("th .col-sort-button")[1].Click();
         table.WaitForAssertion(() => Assert.Equal(["P4", "P3", "P2", "P1", "P0"], Names(table)));
         Assert.True(Service.Filter!.IsOrderByDescending);
     }
@@ -198,7 +202,8 @@ public class JobTests : TableTest
         Assert.Contains("Panne " + call, Dialogs.Markup);
         Dialog("Close");
         Service.Fail = null;
-        table.FindAll("button[title=Supprimer]")[4].Click();
+        // The table re-renders when the failed call ends, so the row is found and clicked in one step.
+        table.InvokeAsync(() => table.FindAll("button[title=Supprimer]")[4].Click());
         table.WaitForAssertion(() => Assert.Equal(["P0", "P1", "P2", "P3"], Names(table)));
     }
 
@@ -227,18 +232,19 @@ public class JobTests : TableTest
     [InlineData(DataGridSelectMode.Multiple, new[] { "0", "1" })]
     public void Row_selection_binds_the_clicked_rows_and_marks_them(DataGridSelectMode mode, string[] expected)
     {
-        IEnumerable<Person> selected = [];
+        // A bound selection may start null.
+        IEnumerable<Person>? selected = mode == DataGridSelectMode.Single ? null : [];
         var events = new List<(Person, bool)>();
         var table = Table(p => p
             .Add(t => t.EnableRowSelection, true)
             .Add(t => t.DataGridSelectMode, mode)
-            .Bind(t => t.SelectedItems, selected, s => selected = s)
+            .Bind(t => t.SelectedItems, selected!, s => selected = s)
             .Add(t => t.OnSelect, (Action<(Person, bool)>)events.Add));
 
         table.FindAll("tbody tr")[0].Click();
         table.FindAll("tbody tr")[1].Click();
 
-        Assert.Equal(expected, selected.Select(p => p.Id));
+        Assert.Equal(expected, selected!.Select(p => p.Id));
         Assert.Equal(("1", true), (events[^1].Item1.Id, events[^1].Item2));
         Assert.Equal(expected.Length, table.FindAll("tr.kelpie-table-row-select").Count);
     }

@@ -24,7 +24,7 @@ public class Person : IKelpieData, IValidable
     [Required(ErrorMessage = "Le nom est requis")]
     public string Name { get; set; } = "";
 
-    [Column(Title = "Age", Format = "000", Order = 1)]
+    [Column(Title = "Age", Format = "000", Order = 1), RestCrudSort, JsonProperty("age")]
     public int Age { get; set; }
 }
 

@@ -28,11 +28,9 @@ namespace Kelpie.Blazor.Models
             // SingleOrDefault throws if a property carries the attribute more than once.
             Sortable = property.CustomAttributes.SingleOrDefault(att => att.AttributeType == typeof(RestCrudSort)) != null;
 
-            // SortProperty comes from the first named argument of the JSON property attribute;
-            // a property without that attribute gets a null sort key.
-            string jsonName = property.CustomAttributes
-                .SingleOrDefault(att => att.AttributeType == typeof(Newtonsoft.Json.JsonPropertyAttribute))?
-                .NamedArguments[0].TypedValue.Value as string;
+            // SortProperty is the name given to the JSON property attribute, as a constructor or a
+            // named argument; a property without that attribute gets a null sort key.
+            string jsonName = property.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>()?.PropertyName;
 
             SortProperty = jsonName;
 
