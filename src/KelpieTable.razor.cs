@@ -437,7 +437,7 @@ namespace Kelpie.Blazor
             {
                 // With ValidateForms set, the form goes through the validating dialog before the
                 // element is returned; otherwise it is returned as entered.
-                element = await ModalService.ShowHagFormSmallModalWhithValidation(new T());
+                element = await ModalService.ShowHagFormSmallModalWithValidation(new T());
             }
             else
             {
@@ -488,7 +488,7 @@ namespace Kelpie.Blazor
 
             if (ValidateForms)
             {
-                element = await ModalService.ShowHagFormSmallModalWhithValidation(element);
+                element = await ModalService.ShowHagFormSmallModalWithValidation(element);
             }
             else
             {

@@ -15,7 +15,7 @@ namespace Kelpie.Blazor.Extents
         /// Reopens the form until validation passes, the dialog returns null, or the data is not
         /// IValidable.
         /// </summary>
-        internal static async Task<T?> ShowHagFormSmallModalWhithValidation<T>(this IModalService modalService, T data) where T : class, new()
+        internal static async Task<T?> ShowHagFormSmallModalWithValidation<T>(this IModalService modalService, T data) where T : class, new()
         {
             List<ValidationResult> results;
             do
