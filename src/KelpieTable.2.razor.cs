@@ -200,14 +200,14 @@ namespace Kelpie.Blazor
             
             columns = ColumnDefinition<T>.GetDefinitions();
             
-            AuthorizeResult CreateAuthorize = await KelpieAuthorizationService.Authorize<T, AllowCreateAttribute>();
-            _allowCreate = CreateAuthorize.Success;
+            AuthorizeResult createAuthorize = await KelpieAuthorizationService.Authorize<T, AllowCreateAttribute>();
+            _allowCreate = createAuthorize.Success;
             
-            AuthorizeResult UpdatedAuthorize = await KelpieAuthorizationService.Authorize<T, AllowUpdateAttribute>();
-            _allowUpdate = UpdatedAuthorize.Success;
+            AuthorizeResult updateAuthorize = await KelpieAuthorizationService.Authorize<T, AllowUpdateAttribute>();
+            _allowUpdate = updateAuthorize.Success;
             
-            AuthorizeResult DeletedAuthorize = await KelpieAuthorizationService.Authorize<T, AllowDeleteAttribute>();
-            _allowDelete = DeletedAuthorize.Success;
+            AuthorizeResult deleteAuthorize = await KelpieAuthorizationService.Authorize<T, AllowDeleteAttribute>();
+            _allowDelete = deleteAuthorize.Success;
         }
         
         /// <summary>
@@ -220,16 +220,16 @@ namespace Kelpie.Blazor
 
         private async Task RefreshItemsAsync(GridItemsProviderRequest<T> arg)
         {
-            SortedProperty? sortion = arg.GetSortByProperties().FirstOrDefault();
+            SortedProperty? sort = arg.GetSortByProperties().FirstOrDefault();
 
             if (arg.SortByColumn is not null)
             {
                 // Filter ordering changes only when a column is actively sorted and its sort key
                 // is non-blank; otherwise the previous OrderedBy and direction stay on Filter.
-                if (!string.IsNullOrWhiteSpace(sortion?.PropertyName))
+                if (!string.IsNullOrWhiteSpace(sort?.PropertyName))
                 {
-                    Filter.OrderedBy = sortion?.PropertyName;
-                    Filter.IsOrderByDescending = sortion?.Direction == SortDirection.Descending;
+                    Filter.OrderedBy = sort?.PropertyName;
+                    Filter.IsOrderByDescending = sort?.Direction == SortDirection.Descending;
                 }
             }
             

@@ -180,12 +180,12 @@ namespace Kelpie.Blazor
         /// This default is shown while the grid is in loading state, as set in LoadData.
         /// </summary>
         [Parameter]
-        public RenderFragment LoadingContent { get; set; } = __builder =>
-            __builder.AddMarkupContent(0, "<div style=\"width: 100%; height: 100%; display: flex; align-items: center; justify-content: center;\">Chargement . . .</div>");
+        public RenderFragment LoadingContent { get; set; } = builder =>
+            builder.AddMarkupContent(0, "<div style=\"width: 100%; height: 100%; display: flex; align-items: center; justify-content: center;\">Chargement . . .</div>");
 
         [Parameter]
-        public RenderFragment EmptyContent { get; set; } = __builder =>
-            __builder.AddMarkupContent(0, "<div></div>");
+        public RenderFragment EmptyContent { get; set; } = builder =>
+            builder.AddMarkupContent(0, "<div></div>");
 
         /// <summary>
         /// Options de filtrage et tri
@@ -203,28 +203,28 @@ namespace Kelpie.Blazor
         /// Template pour le message de résumé de la pagination
         /// </summary>
         [Parameter]
-        public RenderFragment<PaginationState> PaginationSummaryTemplate { get; set; } = pagination => __builder2 =>
+        public RenderFragment<PaginationState> PaginationSummaryTemplate { get; set; } = pagination => builder =>
         {
-            __builder2.OpenElement(0, "span");
-            __builder2.AddContent(1, pagination.TotalItemCount);
-            __builder2.AddContent(2, " lignes");
-            __builder2.CloseElement();
+            builder.OpenElement(0, "span");
+            builder.AddContent(1, pagination.TotalItemCount);
+            builder.AddContent(2, " lignes");
+            builder.CloseElement();
         };
 
         /// <summary>
         /// Template pour le texte de la pagination (Z/X)
         /// </summary>
         [Parameter]
-        public RenderFragment<PaginationState> PaginationTextTemplate { get; set; } = pagination => __builder2 =>
+        public RenderFragment<PaginationState> PaginationTextTemplate { get; set; } = pagination => builder =>
         {
-            __builder2.OpenElement(0, "span");
-            __builder2.AddContent(1, "Page ");
+            builder.OpenElement(0, "span");
+            builder.AddContent(1, "Page ");
             // The page index is zero-based, so one is added for display; for example, index 0 of 4
             // pages (LastPageIndex 3) shows "Page 1 / 4".
-            __builder2.AddContent(2, pagination.CurrentPageIndex + 1);
-            __builder2.AddContent(3, " / ");
-            __builder2.AddContent(4, pagination.LastPageIndex + 1);
-            __builder2.CloseElement();
+            builder.AddContent(2, pagination.CurrentPageIndex + 1);
+            builder.AddContent(3, " / ");
+            builder.AddContent(4, pagination.LastPageIndex + 1);
+            builder.CloseElement();
         };
 
         /// <summary>
