@@ -33,7 +33,7 @@ namespace Kelpie.Blazor
         
         [Parameter] public string? Class { get; set; }
         
-        private string _style => Style ?? default;
+        private string _style => Style;
         
         [Parameter] public string? Style { get; set; }
 
@@ -99,9 +99,9 @@ namespace Kelpie.Blazor
             // With RefreshItems set, the grid asks this component to fetch data whenever paging or
             // sorting changes, and that is what fills _page.
             builder.AddComponentParameter(10, "RefreshItems", new Func<GridItemsProviderRequest<T>, Task>(RefreshItemsAsync));
-            builder.AddComponentParameter(11, "Loading", (bool?)_loading);
+            builder.AddComponentParameter(11, "Loading", _loading);
             builder.AddComponentParameter(12, "LoadingContent", LoadingContent);
-            builder.AddComponentParameter(13, "GenerateHeader", (GenerateHeaderOption?)GenerateHeaderOption.Sticky);
+            builder.AddComponentParameter(13, "GenerateHeader", GenerateHeaderOption.Sticky);
             builder.AddComponentParameter(14, "AutoFit", AutoFitColumns);
             builder.AddAttribute(15, "ChildContent", (RenderFragment)RenderColumns);
             builder.AddComponentReferenceCapture(16, value => dataGrid = (FluentDataGrid<T>)value);
@@ -127,7 +127,7 @@ namespace Kelpie.Blazor
                 // name passed to Filter.OrderedBy is the one the service receives.
                 builder.AddComponentParameter(3, "SortBy", new ColumnKeyGridSort<T>(column.SortProperty, null));
                 builder.AddComponentParameter(4, "Format", column.Format);
-                builder.AddComponentParameter(5, "Sortable", (bool?)column.Sortable);
+                builder.AddComponentParameter(5, "Sortable", column.Sortable);
                 builder.AddComponentParameter(6, "HeaderTooltip", column.Description);
                 builder.AddComponentParameter(7, "Tooltip", true);
                 builder.CloseComponent();
@@ -139,7 +139,7 @@ namespace Kelpie.Blazor
             {
                 builder.OpenComponent<TemplateColumn<T>>(8);
                 builder.AddComponentParameter(9, "Align", Align.End);
-                builder.AddComponentParameter(10, "Sortable", (bool?)false);
+                builder.AddComponentParameter(10, "Sortable", false);
                 builder.AddComponentParameter(11, "Tooltip", false);
                 builder.AddAttribute(12, "HeaderCellItemTemplate", (RenderFragment<ColumnBase<T>>)RenderAddButton);
                 builder.AddAttribute(13, "ChildContent", (RenderFragment<T>)RenderRowButtons);

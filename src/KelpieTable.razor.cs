@@ -342,7 +342,7 @@ namespace Kelpie.Blazor
         {
             // Only the first sort property is used; a grid sorted on several keys is reduced to
             // its first key.
-            SortedProperty? sort = (arg.GetSortByProperties()).FirstOrDefault();
+            SortedProperty? sort = arg.GetSortByProperties().FirstOrDefault();
 
             // When no sortable column is active, Filter keeps its previous OrderedBy and
             // direction, so the last sort, or one preset by the caller through the Filter
@@ -464,8 +464,6 @@ namespace Kelpie.Blazor
             }
 
             await LoadData();
-
-            return;
         }
 
         /// <summary>
@@ -514,8 +512,6 @@ namespace Kelpie.Blazor
                 return;
             }
             await LoadData();
-
-            return;
         }
 
         /// <summary>
@@ -534,8 +530,6 @@ namespace Kelpie.Blazor
             }
 
             await LoadData();
-
-            return;
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace Kelpie.Blazor.Extents
             {
                 // Reset each pass so errors from the previous entry are not shown again.
                 results = [];
-                data = await modalService.ShowHagFormSmallModal<T>("Edition",data , false, "Valider", "Fermer");
+                data = await modalService.ShowHagFormSmallModal("Edition",data , false, "Valider", "Fermer");
 
                 // Null or non-validable results are returned as they are, without validation.
                 if (data is not IValidable objectToValidate)

@@ -30,9 +30,7 @@ namespace Kelpie.Blazor.Models
 
             // SortProperty is the name given to the JSON property attribute, as a constructor or a
             // named argument; a property without that attribute gets a null sort key.
-            string jsonName = property.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>()?.PropertyName;
-
-            SortProperty = jsonName;
+            SortProperty = property.GetCustomAttribute<Newtonsoft.Json.JsonPropertyAttribute>()?.PropertyName;
 
             var param = Expression.Parameter(typeof(T), "x");
             var body = Expression.PropertyOrField(param, Prop);
