@@ -7,9 +7,9 @@ using Xunit;
 namespace Kelpie.Blazor.Tests;
 
 /// <summary>
-/// One test a job of JOBS.md, then the rules and error paths that the jobs rest on.
+/// One test for each task of the table, then the rules and error paths that the tasks rest on.
 /// </summary>
-public class JobTests : TableTest
+public class KelpieTableTests : TableTest
 {
     [Fact]
     public void List_shows_the_columns_in_order_with_titles_tooltips_formats_and_the_page()
